@@ -83,11 +83,9 @@ static void Serve(TcpClient client, SqliteConnection db)
             Send(s, ((MemoryStream)o.BaseStream).ToArray());
         }
     }
-    catch (EndOfStreamException)
-    {
-    }
     catch (IOException)
     {
+        // the client closed the connection
     }
 }
 
