@@ -69,8 +69,12 @@ static void Serve(TcpClient client, SqliteConnection db)
                     else
                     {
                         int length = BitConverter.ToUInt16(m, p);
-                        if (length != 0xFFFF) value = Encoding.Unicode.GetString(m, p + 2, length);
-                        p += 2 + (length == 0xFFFF ? 0 : length);
+                        p += 2;
+                        if (length != 0xFFFF)
+                        {
+                            value = Encoding.Unicode.GetString(m, p, length);
+                            p += length;
+                        }
                     }
                     values.Add((name, value));
                 }
@@ -173,15 +177,16 @@ static void Run(BinaryWriter o, SqliteConnection db, string sql, IEnumerable<(st
                     o.Write((byte)0xD1);
                     for (int i = 0; i < row.Length; i++)
                     {
-                        if (kinds[i] != 's')
+                        if (row[i] is DBNull)
                         {
-                            o.Write((byte)(row[i] is DBNull ? 0 : 8));
-                            if (row[i] is long l && kinds[i] == 'i') o.Write(l);
-                            else if (row[i] is not DBNull) o.Write(Convert.ToDouble(row[i]));
+                            if (kinds[i] == 's') o.Write((ushort)0xFFFF);
+                            else o.Write((byte)0);
                         }
-                        else if (row[i] is DBNull)
+                        else if (kinds[i] != 's')
                         {
-                            o.Write((ushort)0xFFFF);
+                            o.Write((byte)8);
+                            if (kinds[i] == 'i') o.Write((long)row[i]);
+                            else o.Write(Convert.ToDouble(row[i]));
                         }
                         else
                         {

@@ -62,6 +62,7 @@ public class DataTests : IClassFixture<ServerFixture>
     [Fact]
     public void ConstructorReadsSavedLoginAndConnects()
     {
+        // saved again: the settings tests may have written Connection.xml since the fixture did
         ConnectDataBase.XML.XMLWriter("Connection.xml", server.Address, "sa", "secret", "Hospital", "true");
         ConnectDataBase connected = new ConnectDataBase();
         Assert.Equal(new[] { "true", server.Address, "Hospital", "sa", "secret" },
