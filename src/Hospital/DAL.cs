@@ -56,6 +56,7 @@ namespace DAL
         {
             XmlDocument doc = XML.XMLReader("Connection.xml");     // Note you must save this file in .exe folder
             XmlElement configr = doc.DocumentElement;
+            if (configr == null) return;
             if (configr.SelectSingleNode("costatus").InnerText == "true")
             {
                 costatus = configr.SelectSingleNode("costatus").InnerText;
@@ -97,6 +98,7 @@ namespace DAL
         {
             try
             {
+                if (conn != null) conn.Close();
                 conn = GetConnect();
                 conn.Open();
             }
@@ -224,7 +226,8 @@ namespace DAL
             string sql;
             sql = "SELECT TOP (1) " + nameFiled + " FROM " + nameTable + " ORDER BY " + nameFiled + " DESC";
             LayBangSQL(sql);
-            return dt.Rows[0][nameFiled].ToString();
+            if (dt.Rows.Count > 0) return dt.Rows[0][nameFiled].ToString();
+            else return "";
         }
 
         public class XML

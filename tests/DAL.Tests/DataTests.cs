@@ -107,6 +107,12 @@ public class DataTests : IClassFixture<ServerFixture>
     [Fact]
     public void GetLastIDReturnsHighestValue()
     {
-        Assert.Equal("Trần Thị Bình", db.GetLastID("BenhNhan", "Ten"));
+        // more calls than the connection pool holds (100): each closes the connection the one before opened
+        for (int i = 0; i < 101; i++)
+        {
+            Assert.Equal("Trần Thị Bình", db.GetLastID("BenhNhan", "Ten"));
+        }
+        db.ThucThiSQL("CREATE TABLE Trong (ID INT)");
+        Assert.Equal("", db.GetLastID("Trong", "ID"));
     }
 }
