@@ -201,7 +201,7 @@ namespace DAL
             string sql;
             sql = "SELECT * FROM " + nameTable + " WHERE " + nameFiled + " = @value";
             da = new SqlDataAdapter(sql, conn);
-            da.SelectCommand.Parameters.AddWithValue("@value", (object)value ?? "");
+            da.SelectCommand.Parameters.AddWithValue("@value", value ?? "");
             dt = new DataTable();
             da.Fill(dt);
             if (dt.Rows.Count > 0) return true;
